@@ -274,6 +274,7 @@ namespace UnityEngine
         public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
     }
 
+    [Serializable]
     public struct Keyframe
     {
         public float time, value;
@@ -281,6 +282,7 @@ namespace UnityEngine
     }
 
     // Evaluated linearly between keys (no tangents), clamped outside the first and last key.
+    [Serializable]
     public class AnimationCurve
     {
         public Keyframe[] keys;
