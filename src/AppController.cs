@@ -299,7 +299,7 @@ public class AppController : MonoBehaviour {
 		else {
 			if(analyticsTimers.ContainsKey(eventName)) {
 				if(googleAnalyticsID != string.Empty) {
-					EasyAnalytics.Instance.sendTiming(eventName, (long)(Mathf.Round(Time.timeSinceLevelLoad - analyticsTimers[eventName])/1000f), string.Empty, string.Empty);
+					EasyAnalytics.Instance.sendTiming(eventName, (long)(Mathf.Round(Time.timeSinceLevelLoad - analyticsTimers[eventName])*1000f), string.Empty, string.Empty);
 					analyticsTimers.Remove(eventName);
 				}
 			}
