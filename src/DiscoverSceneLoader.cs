@@ -10,6 +10,7 @@ public class DiscoverSceneLoader : MonoBehaviour
 
 	void Start ()
 	{
+		StartCoroutine(ViewLoaderRoutine());
 	}
 
 	private IEnumerator ViewLoaderRoutine()

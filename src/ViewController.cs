@@ -226,6 +226,8 @@ public class ViewController : MonoBehaviour {
             AppController.Instance.LogAnalyticsTimedEvent("Menu View", true);
             SetLoadingTitle(Instance.transitionLoadingText, false);
         }     
+        else if(Application.loadedLevelName == AppController.viewerSceneName)
+            StartCoroutine(CreateWebPlayerCamera());
     }
 
     void Update()
