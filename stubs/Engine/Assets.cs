@@ -173,7 +173,7 @@ namespace UnityEngine
             return m;
         }
 
-        // Used by Resources.Load for Assets/Resources/<Name>.mat (lines key=value; see CONTRACT.md).
+        // Used by Resources.Load for Assets/Resources/<Name>.mat (lines key=value; see the README).
         public static Material StandInLoad(string filePath)
         {
             Material m = new Material((Shader)null) { name = Path.GetFileNameWithoutExtension(filePath) };

@@ -1,4 +1,4 @@
-// Stand-in for the MeshSerializer plug-in: reads the project's plain binary mesh format (CONTRACT.md):
+// Stand-in for the MeshSerializer plug-in: reads the project's plain binary mesh format (see the README):
 // little-endian int32 vertexCount, int32 indexCount, vertices, normals, uvs, triangle indices; trailing bytes ignored.
 using System;
 using System.Buffers.Binary;
