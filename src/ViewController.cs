@@ -438,7 +438,7 @@ public class ViewController : MonoBehaviour {
                 }
 
                 Dictionary<string, string> tempDictionary = new Dictionary<string, string>();
-                tempDictionary.Add("ProductName", AssetController.Instance.productList[AssetController.Instance.currentProductIndex]["name"].ToString());
+                tempDictionary.Add("ProductName", AssetController.Instance.productList[Mathf.Max(AssetController.Instance.currentProductIndex, 0)]["name"].ToString());
                 AppController.Instance.LogAnalyticsEvent("VisualizeProductFromCatalog", tempDictionary);
 
                 CloseWebView();
