@@ -2020,7 +2020,8 @@ public class AssetController : MonoBehaviour {
 						texturesLoadedThisLoop++;
 						string textureType = currentVisualProduct.textureType[meshIndex][textureIndex];
 						if(textureType == "LIVEMATERIAL") {
-							string specularURL = GetTextureURLByResolution(currentVisualProduct.specularTextures, meshIndex, textureIndex, 1);
+						foreach(List<TextureInfo> mapTextures in new List<TextureInfo>[] {currentVisualProduct.specularTextures, currentVisualProduct.normalTextures}) { // the normal map is downloaded and cached as the specular map is
+							string specularURL = GetTextureURLByResolution(mapTextures, meshIndex, textureIndex, 1);
 							if(specularURL.Length > 2) {
 								Debug.Log("specularURL: " + specularURL);
 								if(!CacheController.Instance.ProductIsCached(specularURL) || forceDownload) {
@@ -2048,8 +2049,9 @@ public class AssetController : MonoBehaviour {
 									}
 								}
 							}
+						}
 							if(currentVisualProduct.hasLights) {
-								specularURL = GetTextureURLByResolution(currentVisualProduct.specularLightsTextures, meshIndex, textureIndex, 1);
+								string specularURL = GetTextureURLByResolution(currentVisualProduct.specularLightsTextures, meshIndex, textureIndex, 1);
 								if(specularURL.Length > 2) {
 									if(!CacheController.Instance.ProductIsCached(specularURL) || forceDownload) {
 										if(AppController.Instance.useOfflineMode && !AppController.IsOnlineAvailable()) {

@@ -13,7 +13,7 @@ public class UIWidget : MonoBehaviour
     public float alpha { get { return color.a; } set { color.a = value; } }
 
     protected static string F(float v) { return v.ToString("0.###", CultureInfo.InvariantCulture); }
-    protected string Tint() { return "color " + F(color.r) + "," + F(color.g) + "," + F(color.b) + " alpha " + F(color.a); }
+    protected string Tint() { return (enabled ? "" : "hidden ") + "color " + F(color.r) + "," + F(color.g) + "," + F(color.b) + " alpha " + F(color.a); }
     public override string StandInState() { return "widget " + Tint(); }
 }
 
