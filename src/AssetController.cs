@@ -1087,7 +1087,7 @@ public class AssetController : MonoBehaviour {
 		ViewController.Instance.findMarkerText = ViewController.Instance.findMarkerText.ToUpper();
 	}
 	
-	private void GetSharingMessages() {
+	public void GetSharingMessages() {
 		string tempString = string.Empty;
 		GetFromConfig("socialMedia.defaultMessage", ref tempString);
 		GetFromConfig("socialMedia.twitterMessage", ref SharingController.Instance.twitterMessage, tempString);

@@ -59,7 +59,7 @@ public class SharingController : MonoBehaviour
 	
 	public void OpenShareComposer()
 	{
-		// Each template field is overwritten with its filled text.
+		// The templates are read again from the config, then each field is overwritten with its filled text.
 		FetchProductSpecificInfo();
 		ViewController.Instance.contentCtrl.SetInitialComposerText(twitterMessage);
 		ViewController.Instance.ToggleShareComposer(true);
@@ -67,6 +67,7 @@ public class SharingController : MonoBehaviour
 
 	void FetchProductSpecificInfo()
 	{	
+		AssetController.Instance.GetSharingMessages();
 		twitterMessage = ParseProductInfo(twitterMessage);
 		facebookMessage = ParseProductInfo(facebookMessage);
 		emailMessage = ParseProductInfo(emailMessage);

@@ -47,6 +47,7 @@ public abstract class SNSStandIn
 
     static IEnumerator Deliver(string method, object arg)
     {
+        yield return null; // the frame of the call (a tap comes in before it runs)
         yield return null;
         foreach (GameObject g in Object.FindObjectsOfType(typeof(GameObject)))
             g.SendMessage(method, arg, SendMessageOptions.DontRequireReceiver);
