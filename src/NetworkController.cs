@@ -46,8 +46,7 @@ public class NetworkController : MonoBehaviour
 	/// </summary>
 	public string previousDownload;
 	/// <summary>
-	/// Set to 200 on a successful download or a cache load; errors and other statuses leave it
-	/// unchanged, so it may still hold an earlier value.
+	/// The status of the last response (0 when the request failed), or 200 after a cache load.
 	/// </summary>
 	public int previousStatus;
 
@@ -193,14 +192,15 @@ public class NetworkController : MonoBehaviour
 		{
 			yield return new WaitForEndOfFrame();
 		}
+		previousStatus = httpRequest.response.status;
 		// The stored value becomes the If-Modified-Since header of the next config request.
 		if(url == configURL && httpRequest.response.headers.Get("Last-Modified") != string.Empty)
 		{
 			PlayerPrefs.SetString("ConfigLastModified", httpRequest.response.headers.Get("Last-Modified"));
 			Debug.Log("Saved 'Last-Modified' to playerprefs: " + httpRequest.response.headers.Get("Last-Modified"));
 		}
-		// On an exception nothing is written, so the result fields keep values from an earlier
-		// call.
+		// On an exception only previousStatus is written, so previousDownload keeps the value from
+		// an earlier call.
 		if (httpRequest.exception != null)
 		{
 			Debug.LogError(httpRequest.exception);
@@ -209,7 +209,6 @@ public class NetworkController : MonoBehaviour
 		{
 			
 			Debug.Log( httpRequest.response.Text.Substring(0, Mathf.Min(200, httpRequest.response.Text.Length)) );
-			previousStatus = httpRequest.response.status;
 			Debug.Log("Status: " + httpRequest.response.status);
 			previousDownload = System.Text.Encoding.UTF8.GetString(httpRequest.response.Bytes);
 			

@@ -797,6 +797,7 @@ public class ViewController : MonoBehaviour {
 		}
 		if(downloaderEstimated != null)
 		{
+            downloaderEstimated.transform.gameObject.SetActive(true);
             float tempEstimatedTimeLeftSecs = (float)(maxIndex - (productIndex + 1)) * 7.0f;
             int tempEstimatedTimeLeftMins = Mathf.RoundToInt(tempEstimatedTimeLeftSecs / 60.0f);
 

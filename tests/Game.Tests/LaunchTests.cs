@@ -14,4 +14,62 @@ public class LaunchTests {
 			Assert.Contains("/layout/index.html#/online/startpage?firsttime=true", s.Screen());
 		}
 	}
+
+	[Fact]
+	public void SecondStartGets304AndTakesConfigAndLayoutFromTheCache() {
+		using (Session s = new Session()) {
+			s.Do("wait 8");
+			File.Delete(Path.Combine(s.DataPath, "layout", "index.html"));
+			File.Delete(Path.Combine(s.MediaPath, "v2", "live", "Jalrovex", "1.0", "layout.zip"));
+			Restart(s, false);
+			s.Do("wait 8");
+			Assert.False(AssetController.Instance.saveConfig); // cleared only by a 304
+			Assert.Equal("SDStartScene", Application.loadedLevelName);
+			Assert.True(File.Exists(Path.Combine(s.DataPath, "layout", "index.html")));
+		}
+	}
+
+	[Fact]
+	public void OfflineModeShowsItsAlertAndKeepsOnlyProductsCachedByName() {
+		using (Session s = new Session()) {
+			s.Do("wait 8", "tap GoToARScene", "wait 3", "marker marker01 found", "wait 8");
+			Restart(s, true);
+			s.Do("wait 8");
+			Assert.Contains(Device.Shown, line => line.StartsWith("alert: Offline mode"));
+			Assert.Equal("SDStartScene", Application.loadedLevelName);
+			Assert.Equal("1001", Assert.Single(AssetController.Instance.productList)["id"].ToString());
+		}
+	}
+
+	[Fact]
+	public void AMissingProductsFileEndsTheLaunchWithDownloadFailed() {
+		using (Session s = new Session()) {
+			File.Delete(Path.Combine(s.MediaPath, "v2", "live", "Jalrovex", "1.0", "products.json"));
+			s.Do("wait 6");
+			Assert.Contains("alert: Download Failed! | Download of an initial file failed. 2 | Ok", Device.Shown);
+			Assert.Equal("SDInitial", Application.loadedLevelName);
+		}
+	}
+
+	[Fact]
+	public void CacheEvictsTheOldestSavesUntilItFitsItsLimit() {
+		using (Session s = new Session()) {
+			s.Do("wait 8"); // the launch saved config, products and layout; the limit is 200,000,000 bytes
+			string cache = Path.Combine(s.DataPath, "Cache");
+			try {
+				CacheController.Instance.SaveBytesToDisk(new byte[100000000], "https://media.example/x/big1.bin");
+				CacheController.Instance.SaveBytesToDisk(new byte[100000001], "https://media.example/x/big2.bin");
+				Assert.Equal("big2#", File.ReadAllText(Path.Combine(cache, "cacheList")));
+				Assert.False(File.Exists(Path.Combine(cache, "big1")));
+				Assert.True(File.Exists(Path.Combine(cache, "big2")));
+			}
+			finally {
+				Directory.Delete(cache, true);
+			}
+		}
+	}
+
+	static void Restart(Session s, bool offline) {
+		UnityEngine.Player.Start("SDInitial", Path.Combine(Session.Root, "Assets"), s.DataPath, new UnityEngine.Player.Options { offline = offline });
+	}
 }
