@@ -179,8 +179,9 @@ public class NetworkController : MonoBehaviour
 		
 		HTTP.Request httpRequest = new HTTP.Request("GET", url);
 		// Only the config URL gets the conditional header; the exact string comparison also
-		// matches a launch-parameter override, since DownloadConfig stored it in configURL.
-		if(url == configURL && PlayerPrefs.GetString("ConfigLastModified", string.Empty) != string.Empty)
+		// matches a launch-parameter override, since DownloadConfig stored it in configURL. A 304 is
+		// served from the cache, so the header goes only while the config is cached.
+		if(url == configURL && PlayerPrefs.GetString("ConfigLastModified", string.Empty) != string.Empty && CacheController.Instance.ProductIsCached(url))
 		{
 			httpRequest.headers.Add("If-Modified-Since", PlayerPrefs.GetString("ConfigLastModified"));
 			Debug.Log("Added 'If-Modified-Since' to the request headers: " + PlayerPrefs.GetString("ConfigLastModified"));

@@ -30,6 +30,19 @@ public class LaunchTests {
 	}
 
 	[Fact]
+	public void AStartThatClearsTheCacheDownloadsTheConfigAgain() {
+		using (Session s = new Session()) {
+			s.Do("wait 8");
+			UnityEngine.Player.Options options = new UnityEngine.Player.Options();
+			options.prefs["cacheClear"] = "1";
+			UnityEngine.Player.Start("SDInitial", Path.Combine(Session.Root, "Assets"), s.DataPath, options);
+			s.Do("wait 8");
+			Assert.True(AssetController.Instance.saveConfig); // a 200, not a 304 with nothing cached
+			Assert.Equal("SDStartScene", Application.loadedLevelName);
+		}
+	}
+
+	[Fact]
 	public void OfflineModeShowsItsAlertAndKeepsOnlyProductsCachedByName() {
 		using (Session s = new Session()) {
 			s.Do("wait 8", "tap GoToARScene", "wait 3", "marker marker01 found", "wait 8");
