@@ -21,7 +21,7 @@ public class LaunchTests {
 			s.Do("wait 8");
 			File.Delete(Path.Combine(s.DataPath, "layout", "index.html"));
 			File.Delete(Path.Combine(s.MediaPath, "v2", "live", "Jalrovex", "1.0", "layout.zip"));
-			Restart(s, false);
+			s.Restart();
 			s.Do("wait 8");
 			Assert.False(AssetController.Instance.saveConfig); // cleared only by a 304
 			Assert.Equal("SDStartScene", Application.loadedLevelName);
@@ -35,7 +35,7 @@ public class LaunchTests {
 			s.Do("wait 8");
 			UnityEngine.Player.Options options = new UnityEngine.Player.Options();
 			options.prefs["cacheClear"] = "1";
-			UnityEngine.Player.Start("SDInitial", Path.Combine(Session.Root, "Assets"), s.DataPath, options);
+			s.Restart(options: options);
 			s.Do("wait 8");
 			Assert.True(AssetController.Instance.saveConfig); // a 200, not a 304 with nothing cached
 			Assert.Equal("SDStartScene", Application.loadedLevelName);
@@ -46,7 +46,7 @@ public class LaunchTests {
 	public void OfflineModeShowsItsAlertAndKeepsOnlyProductsCachedByName() {
 		using (Session s = new Session()) {
 			s.Do("wait 8", "tap GoToARScene", "wait 3", "marker marker01 found", "wait 8");
-			Restart(s, true);
+			s.Restart(options: new UnityEngine.Player.Options { offline = true });
 			s.Do("wait 8");
 			Assert.Contains(Device.Shown, line => line.StartsWith("alert: Offline mode"));
 			Assert.Equal("SDStartScene", Application.loadedLevelName);
@@ -80,9 +80,5 @@ public class LaunchTests {
 				Directory.Delete(cache, true);
 			}
 		}
-	}
-
-	static void Restart(Session s, bool offline) {
-		UnityEngine.Player.Start("SDInitial", Path.Combine(Session.Root, "Assets"), s.DataPath, new UnityEngine.Player.Options { offline = offline });
 	}
 }

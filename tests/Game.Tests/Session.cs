@@ -28,6 +28,11 @@ public sealed class Session : IDisposable {
 		media = MediaServer.Start(MediaPath, 0);
 		Environment.SetEnvironmentVariable("STANDIN_HOSTS", "https://media.example/=" + media.BaseUrl);
 		Commands = new Commands(Output, false);
+		Restart(scene, options);
+	}
+
+	// Starts the app again on the same data folder and media.
+	public void Restart(string scene = "SDInitial", UnityEngine.Player.Options options = null) {
 		UnityEngine.Player.Start(scene, Path.Combine(Root, "Assets"), DataPath, options ?? new UnityEngine.Player.Options());
 	}
 
