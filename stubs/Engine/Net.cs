@@ -25,6 +25,12 @@ namespace UnityEngine
             }
             return url;
         }
+
+        // With no network on the device, a request fails as its host lookup would.
+        public static void FailIfOffline(bool offline)
+        {
+            if (offline) throw new HttpRequestException("Could not resolve host: no network connection");
+        }
     }
 
     public sealed class WWW : IDisposable
@@ -49,7 +55,7 @@ namespace UnityEngine
             {
                 string real = StandInHosts.Rewrite(address);
                 if (real.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) { data = File.ReadAllBytes(new Uri(real).LocalPath); return; }
-                if (offline) throw new HttpRequestException("Could not resolve host: no network connection");
+                StandInHosts.FailIfOffline(offline);
                 using (HttpResponseMessage resp = await client.GetAsync(real, cancel.Token))
                 {
                     if (!resp.IsSuccessStatusCode) { err = (int)resp.StatusCode + " " + resp.ReasonPhrase; return; }

@@ -18,7 +18,6 @@ namespace UnityEngine
             public float dpi = 132f;
             public string srcValue = "";
             public bool offline;
-            public string cachePath;                 // default <data>/cache
             public Dictionary<string, string> prefs = new Dictionary<string, string>();
         }
 
@@ -41,7 +40,7 @@ namespace UnityEngine
 
             Application.dataPath = Path.GetFullPath(assetsPath);
             Application.persistentDataPath = Path.GetFullPath(dataPath);
-            Application.temporaryCachePath = Path.GetFullPath(options.cachePath ?? Path.Combine(dataPath, "cache"));
+            Application.temporaryCachePath = Path.GetFullPath(Path.Combine(dataPath, "cache"));
             Directory.CreateDirectory(Application.persistentDataPath);
             Directory.CreateDirectory(Application.temporaryCachePath);
             Application.srcValue = options.srcValue ?? "";

@@ -63,7 +63,7 @@ namespace HTTP
             Response r = new Response();
             try
             {
-                if (offline) throw new HttpRequestException("Could not resolve host: no network connection");
+                StandInHosts.FailIfOffline(offline);
                 using (HttpRequestMessage req = new HttpRequestMessage(new HttpMethod(method), real))
                 {
                     foreach (KeyValuePair<string, string> h in headers.All) req.Headers.TryAddWithoutValidation(h.Key, h.Value);
