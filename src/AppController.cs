@@ -293,13 +293,13 @@ public class AppController : MonoBehaviour {
 				FlurryAndroid.logEvent(eventName);
 			}
 			if(googleAnalyticsID != string.Empty) {
-				analyticsTimers.Add(eventName, Mathf.Round(Time.timeSinceLevelLoad));
+				analyticsTimers.Add(eventName, Mathf.Round(Time.time));
 			}
 		}
 		else {
 			if(analyticsTimers.ContainsKey(eventName)) {
 				if(googleAnalyticsID != string.Empty) {
-					EasyAnalytics.Instance.sendTiming(eventName, (long)(Mathf.Round(Time.timeSinceLevelLoad - analyticsTimers[eventName])*1000f), string.Empty, string.Empty);
+					EasyAnalytics.Instance.sendTiming(eventName, (long)(Mathf.Round(Time.time - analyticsTimers[eventName])*1000f), string.Empty, string.Empty);
 					analyticsTimers.Remove(eventName);
 				}
 			}

@@ -58,16 +58,17 @@ public class LibraryTests {
 	}
 
 	[Fact]
-	public void TimedAnalyticsEventReportsItsDurationInMilliseconds() {
+	public void TimedAnalyticsEventReportsTheScreenTimeAcrossASceneChange() {
 		using (Session s = new Session()) {
-			s.Do("wait 8");
+			s.Do("wait 6");
 			Assert.Contains("flurry: session start JALROVEXFLURRY0001", Device.Shown);
 			Assert.Equal("SDStartScene", Application.loadedLevelName);
-			AppController.Instance.LogAnalyticsTimedEvent("Browse", true);
-			s.Do("wait 3");
-			AppController.Instance.LogAnalyticsTimedEvent("Browse", false);
-			Assert.Contains("flurry: event Browse", Device.Shown);
-			Assert.Contains("analytics: timing Browse 3000", Device.Shown);
+			float shown = Time.timeSinceLevelLoad + 3f;
+			s.Do("wait 3", "tap GoToARScene", "wait 1");
+			Assert.Equal("SDARScene", Application.loadedLevelName);
+			Assert.Contains("flurry: event Start Screen", Device.Shown);
+			string timing = Device.Shown.Find(line => line.StartsWith("analytics: timing Start Screen "));
+			Assert.InRange(long.Parse(timing.Substring("analytics: timing Start Screen ".Length)), (long)(shown * 1000f) - 1000, (long)(shown * 1000f) + 1000);
 		}
 	}
 }
