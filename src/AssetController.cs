@@ -356,6 +356,7 @@ public class AssetController : MonoBehaviour {
 		if(Instance != null) {
 			Debug.Log("AssetController found, destroying duplicate.");
 			Destroy(this);
+			return;
 		}	
 		
 		loadingProductData = false;
@@ -587,6 +588,7 @@ public class AssetController : MonoBehaviour {
 						else {
 							ChangeProductByID(currentMarkersProductIDs[i-1]);
 						}
+						return;
 					}
 				}
 			}
@@ -822,7 +824,7 @@ public class AssetController : MonoBehaviour {
 			currentProductIndex = i;
 			InitialiseVisualProduct();
 			yield return StartCoroutine(LoadVisualData(false));
-			while(!currentVisualProduct.isFullyLoaded) {
+			while(!currentVisualProduct.isFullyLoaded && downloadError == string.Empty) {
 				yield return new WaitForEndOfFrame();
 			}
 			ClearVisualProductFromMemory();
@@ -1050,6 +1052,7 @@ public class AssetController : MonoBehaviour {
 	}
 	
 	public void SpinProduct(float delta) {
+		spinDelta = delta;
 		StartCoroutine("SpinProductRoutine");
 	}
 	
@@ -1147,6 +1150,7 @@ public class AssetController : MonoBehaviour {
 	private void SaveProductJSON(string JSONString) {
 		IList tempList = Json.Deserialize(JSONString) as IList;
 		int amountOfProducts = 0;
+		productList.Clear();
 		if(tempList != null) {
 			foreach(Dictionary<string, object> productObj in tempList) {
 				SaveProduct(productObj);
@@ -1429,8 +1433,11 @@ public class AssetController : MonoBehaviour {
 	void SetVisualProductShadowAndLights() {
 		
 		Dictionary<string, object> ar = new Dictionary<string, object> ();
-		if(productList.Count >= currentProductIndex) {
+		if(productList.Count > currentProductIndex) {
 			ar = productList[currentProductIndex]["ar"] as Dictionary<string, object>;
+			currentVisualProduct.hasShadow = false;
+			currentVisualProduct.hasLights = false;
+			currentVisualProduct.hasOcclusion = false;
 			if(ar.ContainsKey("contactShadowModelURL") && ar.ContainsKey("contactShadowTextureURL")) {
 				currentVisualProduct.hasShadow = true;
 				
@@ -1461,7 +1468,7 @@ public class AssetController : MonoBehaviour {
 	
 	void SetVisualProductAmountsAndURLs() {
 		Dictionary<string, object> ar = new Dictionary<string, object> ();
-		if(productList.Count >= currentProductIndex) {
+		if(productList.Count > currentProductIndex) {
 			ar = productList[currentProductIndex]["ar"] as Dictionary<string, object>;
 			IList models = ar["models"] as IList;
 			currentVisualProduct.meshAmount = models.Count;
@@ -1772,10 +1779,10 @@ public class AssetController : MonoBehaviour {
 				StartCoroutine(LoadVisualProductColorSwatches());
 			}
 			
-			while(!currentVisualProduct.swatchesInitLoaded) {
+			while(!currentVisualProduct.swatchesInitLoaded && downloadError == string.Empty) {
 				yield return new WaitForEndOfFrame();
 			}
-			currentVisualProduct.isInitiallyLoaded = true;
+			currentVisualProduct.isInitiallyLoaded = downloadError == string.Empty;
 		}
 		if(Application.loadedLevelName == AppController.arSceneName) {
 			ViewController.Instance.contentCtrl.SetARLoaderVisibility(true, 4);
@@ -1934,7 +1941,7 @@ public class AssetController : MonoBehaviour {
 					shadPix[i].a = Mathf.Max(shadPix[i].a - Mathf.Lerp(shadowFadeAmount, 0, Mathf.Abs(((float) size - (float) currensPix) / ((float) shadowFadeEdgePixels))), 0f);
 				}
 			}
-			if(i == size*(currensPix+1)) {
+			if(i == size*(currensPix+1)-1) {
 				currensPix++;
 				currensPoint = -1;
 			}
@@ -2276,7 +2283,7 @@ public class AssetController : MonoBehaviour {
 			ViewController.Instance.CreateColorSwatch(thisSwatch);
 		}
 		
-		string cachedTextureURL = currentVisualProduct.diffuseTextures.Find(x => x.meshIndex == thisSwatch.meshIndex && x.textureIndex == thisSwatch.textureIndex).URL;
+		string cachedTextureURL = (currentVisualProduct.diffuseTextures.Find(x => x.meshIndex == thisSwatch.meshIndex && x.textureIndex == thisSwatch.textureIndex) ?? new TextureInfo()).URL;
 		// Wait for the texture to get cached
 		if(cachedTextureURL != string.Empty) {
 			while(!CacheController.Instance.ProductIsCached(cachedTextureURL)) {
@@ -2612,11 +2619,11 @@ public class AssetController : MonoBehaviour {
 			string textureType = currentVisualProduct.textureType[meshIndex][textureIndex];
 			string textureURL = string.Empty;
 			if(AppController.Instance.lightsOn) {
-				textureURL = currentVisualProduct.diffuseLightsTextures.Find(x => x.meshIndex == meshIndex && x.textureIndex == textureIndex).URL;
+				textureURL = (currentVisualProduct.diffuseLightsTextures.Find(x => x.meshIndex == meshIndex && x.textureIndex == textureIndex) ?? currentVisualProduct.diffuseTextures.Find(x => x.meshIndex == meshIndex && x.textureIndex == textureIndex) ?? new TextureInfo()).URL;
 				Debug.Log("Setting texture url to lights url: " + textureURL);
 			}
 			else {
-				textureURL = currentVisualProduct.diffuseTextures.Find(x => x.meshIndex == meshIndex && x.textureIndex == textureIndex).URL;
+				textureURL = (currentVisualProduct.diffuseTextures.Find(x => x.meshIndex == meshIndex && x.textureIndex == textureIndex) ?? new TextureInfo()).URL;
 				Debug.Log("Setting texture url to normal url: " + textureURL);
 			}
 			if(textureURL != " " && textureURL != string.Empty) {
@@ -2629,7 +2636,7 @@ public class AssetController : MonoBehaviour {
 			}
 			if(textureType == "VIDEO") {
 				Debug.Log("textureURL: " + textureURL);
-				Debug.Log("path:" + Application.temporaryCachePath + CacheController.URLToName(textureURL, true));
+				Debug.Log("path:" + Application.temporaryCachePath + "/" + CacheController.URLToName(textureURL, true));
 				EtceteraAndroid.playMovie(textureURL, 0u, false, EtceteraAndroid.ScalingMode.AspectFit, true);
 			}
 			
@@ -2658,11 +2665,11 @@ public class AssetController : MonoBehaviour {
 			else if(textureType == "LIVEMATERIAL") {
 				Texture2D specTex = null;
 				if(AppController.Instance.lightsOn) {
-					textureURL = currentVisualProduct.specularLightsTextures.Find(x => x.meshIndex == meshIndex && x.textureIndex == textureIndex).URL;
+					textureURL = (currentVisualProduct.specularLightsTextures.Find(x => x.meshIndex == meshIndex && x.textureIndex == textureIndex) ?? currentVisualProduct.specularTextures.Find(x => x.meshIndex == meshIndex && x.textureIndex == textureIndex) ?? new TextureInfo()).URL;
 					
 				}
 				else {
-					textureURL = currentVisualProduct.specularTextures.Find(x => x.meshIndex == meshIndex && x.textureIndex == textureIndex).URL;
+					textureURL = (currentVisualProduct.specularTextures.Find(x => x.meshIndex == meshIndex && x.textureIndex == textureIndex) ?? new TextureInfo()).URL;
 				}
 				if(textureURL != string.Empty && textureURL != " ") {
 					CacheController.Instance.LoadBytesFromDisk(textureURL);
@@ -2674,7 +2681,7 @@ public class AssetController : MonoBehaviour {
 				}
 				// NORMALMAP
 				Texture2D normalTex = null;
-				textureURL = currentVisualProduct.normalTextures.Find(x => x.meshIndex == meshIndex && x.textureIndex == textureIndex).URL;
+				textureURL = (currentVisualProduct.normalTextures.Find(x => x.meshIndex == meshIndex && x.textureIndex == textureIndex) ?? new TextureInfo()).URL;
 				if(textureURL != string.Empty && textureURL != " ") {
 					CacheController.Instance.LoadBytesFromDisk(textureURL);
 					while(!loadedBytes.ContainsKey(textureURL)) {
@@ -2824,8 +2831,8 @@ public class AssetController : MonoBehaviour {
 		fileName = fileName.Replace(".", string.Empty);
 		fileName = fileName.Replace("/", string.Empty);
 		fileName = fileName.Replace(":", string.Empty);
-		SaveTexture2DToPhotoAlbum(screenshotTexture, Application.persistentDataPath + "/" + fileName + ".jpg");
-		SharingController.Instance.pathToImage = Application.persistentDataPath + "/" + fileName + ".jpg";
+		SaveTexture2DToPhotoAlbum(screenshotTexture, Application.persistentDataPath + "/" + fileName + ".png");
+		SharingController.Instance.pathToImage = Application.persistentDataPath + "/" + fileName + ".png";
 		ViewController.Instance.DisablePostProcessEffects();
 		uiCam.enabled = true;
 	}

@@ -31,6 +31,7 @@ public class CacheController : MonoBehaviour
         {
             Debug.Log("CacheController found, destroying duplicate.");
             Destroy(this);
+            return;
         }
 
         // The limit is 900,000,000 bytes in offline mode and 200,000,000 otherwise.
@@ -179,7 +180,7 @@ public class CacheController : MonoBehaviour
         string fullPath = cachePath + URLToName(productURL,keepFileExtension);
 
         if (saveToStreamingAssets)
-            fullPath = Application.temporaryCachePath + URLToName(productURL, keepFileExtension);
+            fullPath = Application.temporaryCachePath + "/" + URLToName(productURL, keepFileExtension);
 
         using (FileStream fs = File.Create(fullPath))
         {
@@ -286,9 +287,8 @@ public class CacheController : MonoBehaviour
         if (AssetController.Instance.loadedBytes.ContainsKey(returnPath))
             AssetController.Instance.loadedBytes.Remove(returnPath);
 
-        // The stored array is always 10,000,000 bytes, filled by one Read call. A shorter file
-        // leaves the remaining bytes zero, and bytes past that length are not read.
-        byte[] bytes = new byte[10000000];
+        // The stored array holds the whole file, exactly its length.
+        byte[] bytes;
 
         if (File.Exists(filePath))
         {
@@ -296,7 +296,8 @@ public class CacheController : MonoBehaviour
             {
                 bytesLoaded = false;
 
-                fs.Read(bytes, 0, 10000000);
+                bytes = new byte[fs.Length];
+                fs.ReadExactly(bytes, 0, bytes.Length);
 
                 AssetController.Instance.loadedBytes.Add(returnPath,bytes);
                 fs.Close();

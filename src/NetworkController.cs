@@ -58,6 +58,7 @@ public class NetworkController : MonoBehaviour
 		{
 			Debug.Log("NetworkController found, destroying duplicate.");
 			Destroy(this);
+			return;
 		}
 		
 		parentMenu = string.Empty;
@@ -193,9 +194,10 @@ public class NetworkController : MonoBehaviour
 		{
 			yield return new WaitForEndOfFrame();
 		}
-		previousStatus = httpRequest.response.status;
+		// A request that failed with an exception may have no response at all.
+		previousStatus = httpRequest.response != null ? httpRequest.response.status : 0;
 		// The stored value becomes the If-Modified-Since header of the next config request.
-		if(url == configURL && httpRequest.response.headers.Get("Last-Modified") != string.Empty)
+		if(httpRequest.response != null && url == configURL && httpRequest.response.headers.Get("Last-Modified") != string.Empty)
 		{
 			PlayerPrefs.SetString("ConfigLastModified", httpRequest.response.headers.Get("Last-Modified"));
 			Debug.Log("Saved 'Last-Modified' to playerprefs: " + httpRequest.response.headers.Get("Last-Modified"));
@@ -271,8 +273,8 @@ public class NetworkController : MonoBehaviour
 			Debug.Log("Downloading HTML.");
 			htmlWWW = new WWW(htmlLayoutURL);
 			yield return htmlWWW;
-			// An empty download sets htmlFailed and extracts nothing.
-			if (htmlWWW.bytes.Length == 0)
+			// A failed or empty download sets htmlFailed and extracts nothing.
+			if (htmlWWW.error != null || htmlWWW.bytes.Length == 0)
 			{
 				AssetController.htmlFailed = true;
 				htmlWWW.Dispose();
@@ -290,22 +292,28 @@ public class NetworkController : MonoBehaviour
 		
 		// The bytes go to a temporary zip file that ZipFile reads and is deleted after extraction.
 		File.WriteAllBytes(Application.persistentDataPath + "/htmlLayout.zip" , zipBytes);
-		using (ZipFile zip = ZipFile.Read(Application.persistentDataPath + "/htmlLayout.zip"))
+		try
 		{
-			foreach (ZipEntry entry in zip)
+			using (ZipFile zip = ZipFile.Read(Application.persistentDataPath + "/htmlLayout.zip"))
 			{
-				// Entries whose path resolves outside persistentDataPath are logged and skipped.
-				if (!IsInsideFolder(Application.persistentDataPath, entry.FileName))
+				foreach (ZipEntry entry in zip)
 				{
-					Debug.LogError("Skipping zip entry outside of the data folder: " + entry.FileName);
-					continue;
+					// Entries whose path resolves outside persistentDataPath are logged and skipped.
+					if (!IsInsideFolder(Application.persistentDataPath, entry.FileName))
+					{
+						Debug.LogError("Skipping zip entry outside of the data folder: " + entry.FileName);
+						continue;
+					}
+					entry.Extract(Application.persistentDataPath, ExtractExistingFileAction.OverwriteSilently);
 				}
-				entry.Extract(Application.persistentDataPath, ExtractExistingFileAction.OverwriteSilently);
 			}
 		}
-		File.Delete (Application.persistentDataPath + "/htmlLayout.zip");
-		if (htmlWWW != null)
-			htmlWWW.Dispose();
+		finally
+		{
+			File.Delete (Application.persistentDataPath + "/htmlLayout.zip");
+			if (htmlWWW != null)
+				htmlWWW.Dispose();
+		}
 	}
 
 	/// <summary>

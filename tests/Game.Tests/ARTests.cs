@@ -21,6 +21,16 @@ public class ARTests {
 	}
 
 	[Fact]
+	public void SpinProductTurnsTheProductByTheGivenDelta() {
+		using (Session s = OnMarker()) {
+			float before = s.Find("1001/Mesh0").transform.localEulerAngles.y;
+			AssetController.Instance.SpinProduct(3f);
+			s.Do("wait 0.5");
+			Assert.NotEqual(before, s.Find("1001/Mesh0").transform.localEulerAngles.y);
+		}
+	}
+
+	[Fact]
 	public void ALossUntracksOnlyAfterOneSecond() {
 		using (Session s = OnMarker()) {
 			GameObject product = s.Find("1001");

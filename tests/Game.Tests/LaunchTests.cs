@@ -65,6 +65,30 @@ public class LaunchTests {
 	}
 
 	[Fact]
+	public void AProductThatFailsToDownloadAtLaunchStillLetsTheLaunchFinish() {
+		using (Session s = new Session(config: json => json.Replace("\"downloadAllProductsOnLaunch\": false", "\"downloadAllProductsOnLaunch\": true"))) {
+			File.Delete(Path.Combine(s.MediaPath, "v2", "products", "1002", "lumo_stand.bin"));
+			s.Do("wait 20");
+			Assert.Contains(Device.Shown, line => line.StartsWith("alert: Download Failed!"));
+			Assert.Equal("SDStartScene", Application.loadedLevelName);
+		}
+	}
+
+	[Fact]
+	public void CacheLoadsAFileBackWholeAndWritesTemporaryFilesInsideTheirFolder() {
+		using (Session s = new Session()) {
+			s.Do("wait 8");
+			byte[] data = new byte[10000001];
+			data[10000000] = 7;
+			CacheController.Instance.SaveBytesToDisk(data, "https://media.example/x/whole.bin");
+			CacheController.Instance.LoadBytesFromDisk("https://media.example/x/whole.bin");
+			Assert.Equal(data, AssetController.Instance.loadedBytes["https://media.example/x/whole.bin"]);
+			CacheController.Instance.SaveBytesToDisk(new byte[] { 1 }, "https://media.example/x/clip.mp4", true, true);
+			Assert.True(File.Exists(Path.Combine(Application.temporaryCachePath, "clip.mp4")));
+		}
+	}
+
+	[Fact]
 	public void CacheEvictsTheOldestSavesUntilItFitsItsLimit() {
 		using (Session s = new Session()) {
 			s.Do("wait 8"); // the launch saved config, products and layout; the limit is 200,000,000 bytes
