@@ -397,7 +397,7 @@ public class TouchInputController : MonoBehaviour
 			Ray touchRay = arCamera.GetComponent<Camera>().ScreenPointToRay(touch.position);
 			RaycastHit hit;
 			int layersToCheck = LayerMask.NameToLayer( "GroundPlane" );
-			layersToCheck = ~layersToCheck; //flip/invert all bits to do reverse check (everything but the groundplane)
+			layersToCheck = 1 << layersToCheck; //shift the layer into its bit to check the groundplane alone
 			if (Physics.Raycast (touchRay, out hit, Mathf.Infinity, layersToCheck))
 			{
 				if (ignoreHeight)
@@ -500,7 +500,7 @@ public class TouchInputController : MonoBehaviour
 		// at or behind the camera.
 		touchRay.origin -= touchRay.direction * 1000; //to check if we are inside the infinitely large plane
 		RaycastHit hit;
-		int layersToCheck = LayerMask.NameToLayer( "GroundPlane" );
+		int layersToCheck = 1 << LayerMask.NameToLayer( "Default" );
 		if (Physics.Raycast (touchRay, out hit, Mathf.Infinity, layersToCheck ))
 		{
 			return true;

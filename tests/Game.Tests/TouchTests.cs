@@ -51,6 +51,16 @@ public class TouchTests {
 		}
 	}
 
+	// The ray from (384,885) passes the swatch button at (0,100,0) on the UI layer before it meets the
+	// ground: the dragged product still follows the ground.
+	[Fact]
+	public void ADraggedProductFollowsTheGroundPastAButtonOnTheUILayer() {
+		using (Session s = OnMarker()) {
+			s.Do("touch began 384 512", "touch moved 385 520", "touch moved 386 528", "touch moved 386 536", "touch moved 384 885", "touch stationary 384 885");
+			Assert.Equal((Ground(384, 885) - Ground(386, 536)).z, Mesh(s).position.z, 1);
+		}
+	}
+
 	[Fact]
 	public void APinchScalesTheProductAndANewPinchFoldsItIntoTheBaseScale() {
 		using (Session s = OnMarker()) {
