@@ -11,6 +11,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class EditorController : MonoBehaviour {
 	
@@ -158,16 +159,16 @@ public class EditorController : MonoBehaviour {
 								if( liveMaterial.ContainsKey("fresnelStrength") ) {
 									// Stored as the raw slider value, matching how _Fresnel is
 									// read.
-									liveMaterial["fresnelStrength"] = this.sliderFresnelStrength.value.ToString();
+									liveMaterial["fresnelStrength"] = this.sliderFresnelStrength.value.ToString(CultureInfo.InvariantCulture);
 								}
 								if( liveMaterial.ContainsKey("specularIntensity") ) {
 									// Inverse of the load conversion: slider 0.5 is saved as 5.
-									liveMaterial["specularIntensity"] = (this.sliderSpecIntensity.value*10.0f).ToString();
+									liveMaterial["specularIntensity"] = (this.sliderSpecIntensity.value*10.0f).ToString(CultureInfo.InvariantCulture);
 								}
 								if( liveMaterial.ContainsKey("specularSharpness") ) {
 									// Maps slider 0–1 to 2–8, as SetValuesToMaterial does; slider
 									// 0.5 saves as 5.
-									liveMaterial["specularSharpness"] = ((this.sliderSpecSharpness.value*6.0f)+2.0f).ToString();
+									liveMaterial["specularSharpness"] = ((this.sliderSpecSharpness.value*6.0f)+2.0f).ToString(CultureInfo.InvariantCulture);
 								}
 								productMaterial["livematerial"] = liveMaterial;
 								productMaterials[j] = productMaterial;
@@ -234,8 +235,9 @@ public class EditorController : MonoBehaviour {
 	
 	/// <summary>
 	/// The brightest channel becomes lightness, the smallest divided by the brightest becomes
-	/// saturation, and the hue position is estimated from the remaining middle channel. For
-	/// example, (0.8, 0.4, 0.2) gives lightness 0.8 and saturation 0.25.
+	/// saturation (1 for black, as for any gray), and the hue position is estimated from the
+	/// remaining middle channel. For example, (0.8, 0.4, 0.2) gives lightness 0.8 and saturation
+	/// 0.25.
 	/// </summary>
 	private void SetColorSlider(UISlider colorSlider, UISlider colorLightSlider, UISlider colorSaturationSlider, Color sourceColor)
 	{
@@ -262,7 +264,7 @@ public class EditorController : MonoBehaviour {
 		if( sourceColor.b < saturation ) {
 			saturation = sourceColor.b;
 		}
-		colorSaturationSlider.value = (saturation/lightness);
+		colorSaturationSlider.value = (lightness > 0.0f ? saturation/lightness : 1.0f);
 		
 		
 		// Sets the smallest channel to 0 and the largest to 1, while the middle channel keeps its

@@ -1,6 +1,7 @@
 // Job 12: the 3D viewer scene (SD3DViewer) and the material editor.
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -44,12 +45,28 @@ public class ViewerTests {
 			s.Do("wait 0.1");
 			Assert.Equal(9f, material.GetFloat("_SpecInt"), 3);
 			Assert.Equal(new Color(0.2f, 0.8f, 0.8f, 1f), material.GetColor("_Color"));
-			s.Do("tap SaveChanges");
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("fi-FI");   // a decimal comma
+			try { s.Do("tap SaveChanges"); } finally { CultureInfo.CurrentCulture = culture; }
 			string call = Device.Shown.Find(line => line.StartsWith("ExternalCall ProductJsonChanged("));
 			Assert.Contains("\"diffuseColor\":\"51,204,204,255\"", call);
 			Assert.Contains("\"specularIntensity\":\"9\"", call);
 			Assert.Contains("\"specularSharpness\":\"5\"", call);
+			Assert.Contains("\"fresnelStrength\":\"0.3\"", call);
 			Assert.Null(s.Find("SaveChanges"));
+		}
+	}
+
+	[Fact]
+	public void EditorTakesABlackMaterialAndLeavesItBlack() {
+		using (Session s = new Session("SD3DViewer", options: new UnityEngine.Player.Options { offline = true })) {
+			s.Do("wait 0.5");
+			Material material = new Material((Shader)null);
+			material.SetColor("_Color", Color.black);
+			material.SetColor("_SpecColor", Color.white);
+			EditorController.Instance.SetValuesToSliders(material);
+			s.Do("wait 0.1");
+			Assert.Equal(Color.black, material.GetColor("_Color"));
 		}
 	}
 }
