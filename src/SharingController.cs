@@ -45,6 +45,7 @@ public class SharingController : MonoBehaviour
 		{
 			Debug.Log("SharingController found, destroying duplicate.");
 			Destroy(this);
+			return;
 		}
 		
 		twitterError = string.Empty;

@@ -37,6 +37,14 @@ public class SharingTests {
 	}
 
 	[Fact]
+	public void TheComposerOpenedAgainForTheNextProductFillsInItsName() {
+		using (Session s = PhotoInComposer()) {
+			s.Do("tap CancelShare", "wait 1", "tap ClosePhoto", "wait 1", "tap NextProduct", "wait 4", "tap TakePhoto", "wait 1", "tap OpenShareComposer", "wait 1");
+			Assert.Equal("The Lumo Lamp in my room, seen with Jalrovex: https://shop.example/lumo", s.Find("TextArea/Text").GetComponent<UILabel>().text);
+		}
+	}
+
+	[Fact]
 	public void AFailedLoginTurnsTheNetworkOff() {
 		using (Session s = PhotoInComposer()) {
 			s.Find("FacebookSNSAgent").GetComponent<FacebookSNSAgent>().appIdAndroid = "";
