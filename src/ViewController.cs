@@ -115,6 +115,7 @@ public class ViewController : MonoBehaviour {
             //just in case, somebody took an old prefab form of ViewController to more than one scene and objects reinstantiation, Destroy the scrupt and use the original one
             Debug.LogWarning("Warning, scene contains more than one ViewController!");
             Destroy(this);
+            return;
         }
         else
         {
@@ -391,11 +392,12 @@ public class ViewController : MonoBehaviour {
         else
         {
             IList tempJSarray = MiniJSON.Json.Deserialize(result) as IList;
+            if (tempJSarray == null) return;
 
             foreach (var item in tempJSarray)
             {
                 var tempItem = item as Dictionary<string, object>;
-                HandleCallBackAction(tempItem);
+                if (tempItem != null) HandleCallBackAction(tempItem);
             }
         }
     }
