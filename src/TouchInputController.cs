@@ -374,6 +374,8 @@ public class TouchInputController : MonoBehaviour
 					// Subtracting the offset stored at selection keeps the point first grabbed
 					// under the finger instead of snapping the product's origin to the touch.
 					Vector3 newPos = GetTouchWorldPosition (t);
+					if (newPos == Vector3.zero) //the ray hit nothing: the product stays where it is
+						continue;
 					
 					if ( AssetController.Instance.GetCurrentVisualProduct().useVerticalMovement )
 					{
@@ -391,7 +393,7 @@ public class TouchInputController : MonoBehaviour
 	Vector3 GetTouchWorldPosition(Touch touch, bool ignoreHeight=false)
 	{
 		// Returns Vector3.zero when there is no camera or the ray hits nothing.
-		// CheckProductMovement and CheckProductSelection use that value as given.
+		// CheckProductMovement skips that value; CheckProductSelection uses it as given.
 		if (arCamera != null)
 		{
 			Ray touchRay = arCamera.GetComponent<Camera>().ScreenPointToRay(touch.position);
