@@ -221,7 +221,7 @@ public class AppController : MonoBehaviour {
                 string key = paramStr.Split(new char[] { '=' })[0];
                 string valueBase64 = paramStr.Split(new char[] { '=' })[1];
                 string value = valueBase64;
-				paramsObj.Add(key, value);
+				paramsObj[key] = value;
             }
 		}
         

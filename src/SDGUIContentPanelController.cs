@@ -749,7 +749,7 @@ public class SDGUIContentPanelController : SDGUIPanelController
 			
 			productLoader.SetActive(showLoader);
 			
-			if(ViewController.Instance.tips.Count > 1)
+			if(ViewController.Instance.tips.Count > 0)
 			{
 				tipsText.text = ViewController.Instance.tips[UnityEngine.Random.Range(0,ViewController.Instance.tips.Count)];
 			}

@@ -170,13 +170,13 @@ public class SDGUIPanelController : MonoBehaviour {
 			loader.gameObject.SetActive(false);
 		}
 		
+		loaderAnim=false;
+		
 		if (loaderCallEnd) {
 			loaderCallEnd=false;
 			// Replays in the opposite direction of the fade that just finished. For example, a
 			// call made during a fade in produces a fade out.
 			StartCoroutine(SetLoaderRoutine(!isLoading));
 		}
-		
-		loaderAnim=false;
 	}
 }
