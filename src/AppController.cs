@@ -219,8 +219,7 @@ public class AppController : MonoBehaviour {
             Debug.Log("Param: " + paramStr);
             if (paramStr.Contains("=") && paramStr.Split(new char[] { '=' }).Length == 2) {
                 string key = paramStr.Split(new char[] { '=' })[0];
-                string valueBase64 = paramStr.Split(new char[] { '=' })[1];
-                string value = valueBase64;
+                string value = paramStr.Split(new char[] { '=' })[1];
 				paramsObj[key] = value;
             }
 		}

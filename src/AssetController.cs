@@ -602,7 +602,7 @@ public class AssetController : MonoBehaviour {
 		if(markerProducts.ContainsKey(markerID)) {
 			if(markerProducts[markerID].Count > 0) {
 				currentMarker = markerID;
-				ChangeProductByID(markerProducts[markerID][0].ToString(), changeOnlyIndex);
+				ChangeProductByID(markerProducts[markerID][0], changeOnlyIndex);
 				currentMarkersProductIDs = new List<string>(markerProducts[markerID]);
 				return true;
 			}
@@ -689,7 +689,7 @@ public class AssetController : MonoBehaviour {
 				AppController.Instance.googleAnalyticsID = splitValue[i+1];
 			}
 			else if(splitValue[i].Contains("Loader Color")) {
-				string[] rgba = splitValue[i+1].ToString().Split(',');
+				string[] rgba = splitValue[i+1].Split(',');
 				AppController.Instance.loaderColor = new Color(float.Parse(rgba[0]) / 255, float.Parse(rgba[1]) / 255, float.Parse(rgba[2]) / 255, float.Parse(rgba[3]) / 255);
 			}
 		}
@@ -781,7 +781,7 @@ public class AssetController : MonoBehaviour {
 			yield return StartCoroutine(DownloadAllProductData());
 		}
 		initLoaded = true;
-		string configAction = "ar";
+		string configAction = AppController.ACTION_AR;
 		if(configDict != null) {
 			GetFromConfig("action", ref configAction);
 		}
@@ -1032,9 +1032,9 @@ public class AssetController : MonoBehaviour {
 		if(productList[currentProductIndex] != null) {
 			Dictionary<string, object> tempDict = new Dictionary<string, object>(productList[currentProductIndex]);
 			for(int i = 0; i < pathArray.Length; i++) {
-				if(tempDict.ContainsKey(pathArray[i].ToString())) {
+				if(tempDict.ContainsKey(pathArray[i])) {
 					if(i < pathArray.Length-1) {
-						tempDict = new Dictionary<string, object>(tempDict[pathArray[i].ToString()] as Dictionary<string, object>);
+						tempDict = new Dictionary<string, object>(tempDict[pathArray[i]] as Dictionary<string, object>);
 					}
 					else {
 						target = tempDict[pathArray[i]].ToString();
@@ -2028,16 +2028,16 @@ public class AssetController : MonoBehaviour {
 						string textureType = currentVisualProduct.textureType[meshIndex][textureIndex];
 						if(textureType == "LIVEMATERIAL") {
 							foreach(List<TextureInfo> liveTextures in new List<TextureInfo>[] {currentVisualProduct.specularTextures, currentVisualProduct.normalTextures}) {
-							string specularURL = GetTextureURLByResolution(liveTextures, meshIndex, textureIndex, 1);
-							if(specularURL.Length > 2) {
-								Debug.Log("specularURL: " + specularURL);
-								if(!CacheController.Instance.ProductIsCached(specularURL) || forceDownload) {
+							string liveTextureURL = GetTextureURLByResolution(liveTextures, meshIndex, textureIndex, 1);
+							if(liveTextureURL.Length > 2) {
+								Debug.Log("liveTextureURL: " + liveTextureURL);
+								if(!CacheController.Instance.ProductIsCached(liveTextureURL) || forceDownload) {
 									if(AppController.Instance.useOfflineMode && !AppController.IsOnlineAvailable()) {
 										downloadError = "No Internet connection!";
 										yield break;
 									}
 									else {
-										WWW texWWW = new WWW(specularURL);
+										WWW texWWW = new WWW(liveTextureURL);
 										while(!texWWW.isDone) {
 											if(texWWW.error != null) {
 												downloadError = texWWW.error;
@@ -2049,7 +2049,7 @@ public class AssetController : MonoBehaviour {
 											}
 										}
 										if(texWWW.bytes.Length > 0) {
-											CacheController.Instance.SaveBytesToDisk(texWWW.bytes, specularURL);
+											CacheController.Instance.SaveBytesToDisk(texWWW.bytes, liveTextureURL);
 										}
 										texWWW.Dispose();
 										texWWW = null;
@@ -2268,7 +2268,7 @@ public class AssetController : MonoBehaviour {
 				}
 				if(swatchTextureData.bytes.Length > 0) {
 					Texture2D swatchTexture = new Texture2D(4, 4, TRANSPARENT_FORMAT, false);
-					swatchTexture.name = "SwatchTexture" + thisSwatch.meshIndex.ToString() + thisSwatch.textureIndex.ToString();;
+					swatchTexture.name = "SwatchTexture" + thisSwatch.meshIndex.ToString() + thisSwatch.textureIndex.ToString();
 					swatchTextureData.LoadImageIntoTexture(swatchTexture);
 					swatchTexture = CopyAlphaChannelFrom(ViewController.Instance.GetColorSwatchSelectorTexture(), swatchTexture);
 					thisSwatch.swatchTexture = swatchTexture;
@@ -2942,8 +2942,8 @@ public class AssetController : MonoBehaviour {
 						return;
 					}
 					else { // Everything is Okay and we can continue to create a model
-						GameObject prodObj = new GameObject(currentVisualProduct.id.ToString());
-						MarkerFollower markerFol = prodObj.AddComponent<MarkerFollower>() as MarkerFollower;
+						GameObject prodObj = new GameObject(currentVisualProduct.id);
+						MarkerFollower markerFol = prodObj.AddComponent<MarkerFollower>();
 						markerFol.SetTarget(markerTarget.GetComponent<ImageTargetBehaviour>());
 						for(int i = 0; i < currentVisualProduct.mesh.Length; i++) {
 							
