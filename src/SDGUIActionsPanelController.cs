@@ -311,11 +311,11 @@ public class SDGUIActionsPanelController : SDGUIPanelController
         button.actionParameter = newSwatch.meshIndex + "#" + newSwatch.textureIndex;
         button.selectedAction = ViewController.SDGUIAction.ChangeMaterial;
 
-        UITexture buttonMat = colorSwatch.transform.Find("Button").GetComponent<UITexture>();
+        UITexture buttonTexture = colorSwatch.transform.Find("Button").GetComponent<UITexture>();
         // The material is copied so that setting this swatch's texture does not change every other
         // swatch sharing the prefab material.
-        buttonMat.material = Instantiate(buttonMat.material) as Material;
-        buttonMat.material.SetTexture("_MainTex", newSwatch.swatchTexture);
+        buttonTexture.material = Instantiate(buttonTexture.material) as Material;
+        buttonTexture.material.SetTexture("_MainTex", newSwatch.swatchTexture);
 
         colorSwatch.transform.Find("Selected").gameObject.SetActive(false);
 

@@ -96,13 +96,13 @@ public class SDGUIPanelController : MonoBehaviour {
 	
 	protected void RemoveOtherSceneChildren () {
 
-		var componentEnum = (System.Enum)ViewController.Instance.currentSceneType;
+		var sceneType = ViewController.Instance.currentSceneType;
 		var children = transform.Children();
 		
 		foreach (Transform childTransform in children) {
 			// Keeps only the child named after the current scene type, "SharedContent" and
 			// "Loading". Every other child is destroyed.
-			if (childTransform.name != componentEnum.ToString() && childTransform.name != "SharedContent" && childTransform.name != "Loading") {
+			if (childTransform.name != sceneType.ToString() && childTransform.name != "SharedContent" && childTransform.name != "Loading") {
 				Destroy(childTransform.gameObject);
 			}
 			if (childTransform.name == "Loading") {

@@ -74,7 +74,7 @@ public class TutorialController : MonoBehaviour
 	void LoadStage(){
 		// Defaults to ScanMarker when nothing is saved. A saved number outside 1 to 6 gives a
 		// value that no branch of SetProgress matches.
-		currentStage = (TutorialStage) System.Enum.ToObject(typeof(TutorialStage), PlayerPrefs.GetInt("TutorialStage",(int)TutorialStage.ScanMarker));
+		currentStage = (TutorialStage) PlayerPrefs.GetInt("TutorialStage",(int)TutorialStage.ScanMarker);
 		stageLoaded = true;
 		// Users who have finished, or who are not forced through the tutorial, restart at
 		// ScanMarker with firstTime false. For them SetProgress changes only the text, not
