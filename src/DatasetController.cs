@@ -18,11 +18,11 @@ public class DatasetController : MonoBehaviour
         {
             if (DataSet.Exists(AppController.Instance.applicationName))
             {
-                ImageTracker ImageTracker = TrackerManager.Instance.GetTracker<ImageTracker>();
+                ImageTracker imageTracker = TrackerManager.Instance.GetTracker<ImageTracker>();
 
-                if (ImageTracker != null)
+                if (imageTracker != null)
                 {
-                    currentDataSet = ImageTracker.CreateDataSet();
+                    currentDataSet = imageTracker.CreateDataSet();
 
                     // If loading or activation fails, the method returns before any targets are
                     // set up. A failed load leaves the created dataset inactive.
@@ -33,7 +33,7 @@ public class DatasetController : MonoBehaviour
                         return;
                     }
 
-                    if (!ImageTracker.ActivateDataSet(currentDataSet))
+                    if (!imageTracker.ActivateDataSet(currentDataSet))
                     {
                         Debug.Log("Could not activate data set.");
 

@@ -22,7 +22,7 @@ public class GroundPlaneVertical : MonoBehaviour {
 	}
 	
 	void LookToCamera () {
-		transform.LookAt(cameraTransform.position, new Vector3(0,1,0));
+		transform.LookAt(cameraTransform.position, Vector3.up);
 		// Keeps only the yaw from LookAt, offsets it by −90°, and applies a fixed 90° roll about
 		// z. Pitch toward the camera is discarded.
 		transform.rotation = Quaternion.Euler(0, transform.rotation.eulerAngles.y-90, 90);

@@ -18,8 +18,7 @@ public class JalrovexPhysicsSpawner : MonoBehaviour {
 	{
 		while(true)
 		{
-			GameObject newDuck;
-        	newDuck =  Instantiate(Resources.Load ("Duck")) as GameObject;
+			GameObject newDuck = Instantiate(Resources.Load ("Duck")) as GameObject;
         	StartCoroutine(DestroyDuck(newDuck));
 			
 			// Integer Range excludes its maximum, so offsets run from -100 to 99.

@@ -98,7 +98,7 @@ public class TouchInputController : MonoBehaviour
 	
 	void Init () 
 	{
-		// Worked example on a 1080x1920 screen: (1080 + 1920/2) / 20 = (1080 + 960) / 20 = 102.
+		// On a 1080x1920 screen: (1080 + 1920/2) / 20 = (1080 + 960) / 20 = 102.
 		holdAreaForSelection = ( Screen.width + Screen.height/2f ) / 20f;
 		
 		// arCamera is only looked up when the AR scene loads, so in other scenes it keeps its
@@ -398,8 +398,7 @@ public class TouchInputController : MonoBehaviour
 		{
 			Ray touchRay = arCamera.GetComponent<Camera>().ScreenPointToRay(touch.position);
 			RaycastHit hit;
-			int layersToCheck = LayerMask.NameToLayer( "GroundPlane" );
-			layersToCheck = 1 << layersToCheck; //shift the layer into its bit to check the groundplane alone
+			int layersToCheck = 1 << LayerMask.NameToLayer( "GroundPlane" ); //the groundplane's bit alone
 			if (Physics.Raycast (touchRay, out hit, Mathf.Infinity, layersToCheck))
 			{
 				if (ignoreHeight)
@@ -487,8 +486,8 @@ public class TouchInputController : MonoBehaviour
 					GameObject prodModel = AssetController.Instance.visualProduct;
 					// Records how far the touch's world point sits from the product's first child,
 					// for CheckProductMovement to subtract.
-					if (TransformExtensionMethods.Children(prodModel.transform)[0] != null)
-						movementStartOffsetWorldPosition = tempWorldPos - TransformExtensionMethods.Children(prodModel.transform)[0].position;
+					if (prodModel.transform.Children()[0] != null)
+						movementStartOffsetWorldPosition = tempWorldPos - prodModel.transform.Children()[0].position;
 				}
 			}
 		}
@@ -518,8 +517,7 @@ public class TouchInputController : MonoBehaviour
 		{
 			// Each pixel of horizontal drag turns the product by 0.3 around y, with the sign
 			// reversed. A 50 px drag to the right adds -15.
-			float rotationModifier = 0;
-			rotationModifier = .3f;
+			float rotationModifier = .3f;
 			
 			float delta = FixTouchDeltaOrientation(Input.touches[0].deltaPosition).x;
 			if (Input.touches[0].phase == TouchPhase.Began)

@@ -2,7 +2,7 @@
  * Calls an Action over and over on a background thread, pausing a fixed number of milliseconds
  * after each call, until the inherited exitEvent is set. Do runs the action and then waits on
  * exitEvent and tickEvent together. A timeout or tickEvent starts the next round, and exitEvent
- * ends the loop. Nothing shown sets tickEvent, so each pause lasts the full tick unless exit is
+ * ends the loop. Nothing sets tickEvent, so each pause lasts the full tick unless exit is
  * signalled.
  */
 namespace UnityThreading
